@@ -1,4 +1,4 @@
-using info.lundin.Math;
+using info.lundin.math;
 using System;
 using System.Collections;
 
@@ -25,7 +25,7 @@ namespace Blur
 
         private Calculator()
         {
-            parser = new info.lundin.Math.ExpressionParser();
+            parser = new info.lundin.math.ExpressionParser();
         }
 
         public double Calculate(string expression)
@@ -37,7 +37,7 @@ namespace Blur
                 {
                     // A parse failure leaves the previous result cached and returns it, so bad
                     // input repeats the last answer.
-                    cache = parser.Parse(expression, new Hashtable());
+                    cache = parser.Parse(expression);
                 }
                 catch (Exception) { }
             return cache;

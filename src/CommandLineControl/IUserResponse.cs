@@ -1,0 +1,7 @@
+namespace Blur.CommandLineControl
+{
+    public interface IUserResponse
+    {
+        void Show(string response);
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace Blur
+{
+    public delegate void SettingChangedEvent(Object value);
+}
