@@ -222,7 +222,10 @@ namespace Blur.CommandLineControl
             if (text == "")
                 return false;
             if (!GetCommand(text, out command, out args, out commandAlias))
+            {
+                commandAlias = text;
                 return false;
+            }
             return true;
         }
 
@@ -244,8 +247,8 @@ namespace Blur.CommandLineControl
                     string output;
                     if (!GetCommand(out command, out args, out commandAlias))
                     {
-                        // With no command matched, commandAlias is empty, so this program-launch
-                        // branch runs only if GetCommand fills it on failure.
+                        // With no command matched, commandAlias holds the typed text, which is
+                        // started as a program.
                         if (commandAlias != "")
                         {
                             switchBack();

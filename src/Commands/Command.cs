@@ -122,9 +122,8 @@ namespace Blur.Commands
         public static Command Load(string serialised)
         {
             serialised = serialised.Trim();
-            // RemoveEmptyEntries drops empty args, so the frequency field can move into the args
-            // position for commands with no args.
-            string[] values = serialised.Split(new string[] { SERIALISE_SEPARATOR }, StringSplitOptions.RemoveEmptyEntries);
+            // Empty entries are kept, so an empty args field leaves the frequency in its place.
+            string[] values = serialised.Split(new string[] { SERIALISE_SEPARATOR }, StringSplitOptions.None);
             if (values.Length > 1)
             {
                 string type = values[0];
