@@ -136,6 +136,12 @@ namespace Blur
                 HideLauncher();
                 e.Handled = true;
             }
+            else if (e.Alt && e.KeyCode == Keys.F4)
+            {
+                // Windows closes the form on Alt+F4 by itself; Mono leaves it to a window manager.
+                Close();
+                e.Handled = true;
+            }
             base.OnKeyDown(e);
         }
 
