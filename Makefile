@@ -13,10 +13,14 @@ build:
 	# called Blur, as on Windows (its single-instance check looks for that name).
 	cp /usr/bin/mono-sgen $(OUT)/Blur
 
+# Ends with a plain "N passed, N failed" line taken from the xunit summary.
 test: build
-	cd $(TESTS) && xvfb-run -a -s "-screen 0 1280x800x24" mono \
+	cd $(TESTS) && { xvfb-run -a -s "-screen 0 1280x800x24" mono \
 		"$$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
-		Blur.Tests.dll -noshadow
+		Blur.Tests.dll -noshadow > test-output.txt 2>&1; status=$$?; cat test-output.txt; \
+	sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' test-output.txt | \
+		{ read total errors failed skipped && echo "$$((total - errors - failed - skipped)) passed, $$((errors + failed)) failed, $$skipped skipped"; }; \
+	exit $$status; }
 
 start: build
 	(Xvfb $(DISPLAY) -screen 0 1280x800x24 >/dev/null 2>&1 &); sleep 1
