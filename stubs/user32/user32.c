@@ -302,22 +302,29 @@ int IsWindowVisible(Window hwnd)
     return visible;
 }
 
-/* The process id from _NET_WM_PID, 0 when the window has none; returns it as the thread id too. */
-unsigned int GetWindowThreadProcessId(Window hwnd, unsigned int *process_id)
+/* The first item of a 32-bit window property, 0 when the window has none. */
+static unsigned long property_value(Window hwnd, const char *name, Atom type)
 {
-    unsigned int pid = 0;
+    unsigned long value = 0;
     if (enter()) {
-        Atom type;
+        Atom actual;
         int format;
         unsigned long items, after;
         unsigned char *data = NULL;
-        if (XGetWindowProperty(dpy, hwnd, XInternAtom(dpy, "_NET_WM_PID", False), 0, 1, False, XA_CARDINAL,
-                               &type, &format, &items, &after, &data) == Success && data && items == 1)
-            pid = (unsigned int)*(unsigned long *)data;
+        if (XGetWindowProperty(dpy, hwnd, XInternAtom(dpy, name, False), 0, 1, False, type, &actual, &format,
+                               &items, &after, &data) == Success && data && items == 1)
+            value = *(unsigned long *)data;
         if (data)
             XFree(data);
     }
     pthread_mutex_unlock(&lock);
+    return value;
+}
+
+/* The process id from _NET_WM_PID, 0 when the window has none; returns it as the thread id too. */
+unsigned int GetWindowThreadProcessId(Window hwnd, unsigned int *process_id)
+{
+    unsigned int pid = property_value(hwnd, "_NET_WM_PID", XA_CARDINAL);
     if (process_id)
         *process_id = pid;
     return pid;
@@ -347,32 +354,18 @@ int SetForegroundWindow(Window hwnd)
 /* Minimised: the window's WM_STATE says IconicState. */
 int IsIconic(Window hwnd)
 {
-    int iconic = 0;
-    if (enter()) {
-        Atom wm_state = XInternAtom(dpy, "WM_STATE", False), type;
-        int format;
-        unsigned long items, after;
-        unsigned char *data = NULL;
-        if (XGetWindowProperty(dpy, hwnd, wm_state, 0, 1, False, wm_state, &type, &format, &items, &after,
-                               &data) == Success && data && items == 1)
-            iconic = *(unsigned long *)data == IconicState;
-        if (data)
-            XFree(data);
-    }
-    pthread_mutex_unlock(&lock);
-    return iconic;
+    return property_value(hwnd, "WM_STATE", AnyPropertyType) == IconicState;
 }
 
+/* Blur only restores minimised windows with it: map and raise. */
 int ShowWindow(Window hwnd, int command)
 {
+    (void)command;
     if (!enter()) {
         pthread_mutex_unlock(&lock);
         return 0;
     }
-    if (command == 0)
-        XUnmapWindow(dpy, hwnd);
-    else
-        XMapRaised(dpy, hwnd);
+    XMapRaised(dpy, hwnd);
     leave();
     return 1;
 }
