@@ -97,14 +97,17 @@ static void *listen_loop(void *unused)
     return NULL;
 }
 
-/* Opens the stand-in's own display connection and starts its listening thread; takes the lock. */
+/* Takes the lock, the first time opening the stand-in's own display connection and starting its
+ * listening thread; 0, with the lock released, when there is no display. */
 static int enter(void)
 {
     pthread_mutex_lock(&lock);
     if (dpy == NULL) {
         dpy = XOpenDisplay(NULL);
-        if (dpy == NULL)
+        if (dpy == NULL) {
+            pthread_mutex_unlock(&lock);
             return 0;
+        }
         previous_error_handler = XSetErrorHandler(on_error);
         post_atom = XInternAtom(dpy, "_SWF_PostMessageAtom", False);
         active_atom = XInternAtom(dpy, "_NET_ACTIVE_WINDOW", False);
@@ -161,14 +164,12 @@ static KeySym keysym_of(unsigned int vk)
 
 int RegisterHotKey(Window hwnd, int id, unsigned int modifiers, unsigned int vk)
 {
-    if (!enter() || hotkey_count == MAX_HOTKEYS) {
-        pthread_mutex_unlock(&lock);
+    if (!enter())
         return 0;
-    }
     KeySym sym = keysym_of(vk);
     KeyCode code = sym == NoSymbol ? 0 : XKeysymToKeycode(dpy, sym);
-    if (code == 0) {
-        pthread_mutex_unlock(&lock);
+    if (code == 0 || hotkey_count == MAX_HOTKEYS) {
+        leave();
         return 0;
     }
     unsigned int mods = 0;
@@ -185,10 +186,8 @@ int RegisterHotKey(Window hwnd, int id, unsigned int modifiers, unsigned int vk)
 
 int UnregisterHotKey(Window hwnd, int id)
 {
-    if (!enter()) {
-        pthread_mutex_unlock(&lock);
+    if (!enter())
         return 0;
-    }
     int found = 0;
     for (int i = 0; i < hotkey_count; i++) {
         if (hotkeys[i].hwnd != hwnd || hotkeys[i].id != id)
@@ -205,9 +204,10 @@ int UnregisterHotKey(Window hwnd, int id)
 /* Joins the window to the clipboard viewers: it gets WM_DRAWCLIPBOARD at each change. */
 Window SetClipboardViewer(Window hwnd)
 {
-    if (enter())
+    if (enter()) {
         clipboard_viewer = hwnd;
-    pthread_mutex_unlock(&lock);
+        leave();
+    }
     return 0;
 }
 
@@ -223,10 +223,8 @@ int ChangeClipboardChain(Window remove, Window next)
 
 intptr_t SendMessage(Window hwnd, int msg, intptr_t wparam, intptr_t lparam)
 {
-    if (hwnd == 0 || !enter()) {
-        pthread_mutex_unlock(&lock);
+    if (hwnd == 0 || !enter())
         return 0;
-    }
     post(hwnd, msg, wparam, lparam);
     leave();
     return 0;
@@ -234,14 +232,12 @@ intptr_t SendMessage(Window hwnd, int msg, intptr_t wparam, intptr_t lparam)
 
 int EnumWindows(EnumWindowsProc callback, intptr_t lparam)
 {
-    if (!enter()) {
-        pthread_mutex_unlock(&lock);
+    if (!enter())
         return 0;
-    }
     Window root, parent, *children = NULL;
     unsigned int count = 0;
     XQueryTree(dpy, DefaultRootWindow(dpy), &root, &parent, &children, &count);
-    pthread_mutex_unlock(&lock);
+    leave();
     /* Top of the stacking order first, as Windows lists them. */
     for (unsigned int i = count; i > 0; i--)
         if (!callback(children[i - 1], lparam))
@@ -253,10 +249,8 @@ int EnumWindows(EnumWindowsProc callback, intptr_t lparam)
 
 int GetWindowText(Window hwnd, uint16_t *buffer, int max)
 {
-    if (max <= 0 || !enter()) {
-        pthread_mutex_unlock(&lock);
+    if (max <= 0 || !enter())
         return 0;
-    }
     Atom type;
     int format;
     unsigned long items, after;
@@ -296,9 +290,11 @@ int IsWindowVisible(Window hwnd)
 {
     XWindowAttributes attributes;
     int visible = 0;
-    if (enter() && XGetWindowAttributes(dpy, hwnd, &attributes))
-        visible = attributes.map_state == IsViewable;
-    pthread_mutex_unlock(&lock);
+    if (enter()) {
+        if (XGetWindowAttributes(dpy, hwnd, &attributes))
+            visible = attributes.map_state == IsViewable;
+        leave();
+    }
     return visible;
 }
 
@@ -316,8 +312,8 @@ static unsigned long property_value(Window hwnd, const char *name, Atom type)
             value = *(unsigned long *)data;
         if (data)
             XFree(data);
+        leave();
     }
-    pthread_mutex_unlock(&lock);
     return value;
 }
 
@@ -334,18 +330,17 @@ Window GetForegroundWindow(void)
 {
     Window focus = 0;
     int revert;
-    if (enter())
+    if (enter()) {
         XGetInputFocus(dpy, &focus, &revert);
-    pthread_mutex_unlock(&lock);
+        leave();
+    }
     return focus > PointerRoot ? focus : 0;
 }
 
 int SetForegroundWindow(Window hwnd)
 {
-    if (hwnd == 0 || !enter()) {
-        pthread_mutex_unlock(&lock);
+    if (hwnd == 0 || !enter())
         return 0;
-    }
     activate(hwnd);
     leave();
     return 1;
@@ -361,10 +356,8 @@ int IsIconic(Window hwnd)
 int ShowWindow(Window hwnd, int command)
 {
     (void)command;
-    if (!enter()) {
-        pthread_mutex_unlock(&lock);
+    if (!enter())
         return 0;
-    }
     XMapRaised(dpy, hwnd);
     leave();
     return 1;
