@@ -19,6 +19,10 @@ namespace Blur.Tests
                 Assert.Equal("14", line.Enter());
                 Assert.True(line.SwitchedBack);
                 Assert.Equal("", line.Text);
+
+                // Space accepts the suggestion the typed name is a prefix of.
+                line.Type("calc 1+1");
+                Assert.Equal("calculate 1+1", line.Text);
             }
         }
 

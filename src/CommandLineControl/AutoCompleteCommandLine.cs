@@ -230,22 +230,24 @@ namespace Blur.CommandLineControl
         }
 
         /// <summary>
-        /// Runs on a worker thread so a slow command doesn't block the UI; all control updates go
-        /// through Invoke. Exceptions inside are swallowed.
+        /// The command is read on the UI thread, then runs on a worker thread so a slow command
+        /// doesn't block the UI; all control updates go through Invoke. Exceptions inside are
+        /// swallowed.
         /// </summary>
         private void Execute(Action switchBack)
         {
+            ICommand command;
+            string args, commandAlias;
+            bool found = GetCommand(out command, out args, out commandAlias);
             new System.Threading.Thread(() =>
             {
                 try
                 {
-                    ICommand command;
-                    string args, commandAlias;
                     Action action = null;
                     Action action2 = null;
 
                     string output;
-                    if (!GetCommand(out command, out args, out commandAlias))
+                    if (!found)
                     {
                         // With no command matched, commandAlias holds the typed text, which is
                         // started as a program.
@@ -285,16 +287,16 @@ namespace Blur.CommandLineControl
                             Text = "";
                             FeedbackText = "";
                             Invalidate();
+
+                            #region Add To History
+                            // Consecutive duplicates are not added twice; the history index is then reset
+                            // past the end, meaning "not browsing".
+                            if (m_CommandHistory.Count == 0 || commandAlias != m_CommandHistory.Last())
+                                m_CommandHistory.Add(commandAlias);
+                            m_HistoryIndex = m_CommandHistory.Count;
+                            #endregion
                         };
                     Invoke(action);
-
-                    #region Add To History
-                    // Consecutive duplicates are not added twice; the history index is then reset
-                    // past the end, meaning "not browsing".
-                    if (m_CommandHistory.Count == 0 || commandAlias != m_CommandHistory.Last())
-                        m_CommandHistory.Add(commandAlias);
-                    m_HistoryIndex = m_CommandHistory.Count;
-                    #endregion
 
                     if (command.Execute(args, out output) && output != null)
                     {
@@ -387,7 +389,7 @@ namespace Blur.CommandLineControl
                 if (!com.NeedsCommandName)
                     suggestions.AddRange(com.AutoComplete("", current));
             foreach (var kvp in commands)
-                suggestions.Add(new Suggestion(kvp.Value, kvp.Key, Text, "", "", kvp.Value.Frequency));
+                suggestions.Add(new Suggestion(kvp.Value, kvp.Key, current, "", "", kvp.Value.Frequency));
             suggestions.Sort();
             return suggestions;
         }
@@ -523,7 +525,8 @@ namespace Blur.CommandLineControl
                 {
                     TextRenderer.DrawText(e.Graphics, Text, EntryFont, new Rectangle(X + preSize.Width, top, Width - X * 2 - preSize.Width, Height), EntryColor, STRING_DRAWING_FLAGS);
                     if (m_CursorVisible)
-                        e.Graphics.DrawLine(new Pen(EntryColor, 2), new PointF(X + preSize.Width + realSize.Width, top + entrySize.Height), new PointF(X + preSize.Width + realSize.Width + 10, top + entrySize.Height));
+                        using (var pen = new Pen(EntryColor, 2))
+                            e.Graphics.DrawLine(pen, new PointF(X + preSize.Width + realSize.Width, top + entrySize.Height), new PointF(X + preSize.Width + realSize.Width + 10, top + entrySize.Height));
                 }
                 else
                     m_AutoComplete[m_SelectedIndex].TypeAhead().Render(e.Graphics, EntryFont, EntryColor, TypeAheadColor, new Rectangle(X + preSize.Width, top, Width - X * 2 - preSize.Width, Height), STRING_DRAWING_FLAGS);
@@ -543,7 +546,8 @@ namespace Blur.CommandLineControl
                     {
                         var rs = TextRenderer.MeasureText(m_AutoComplete[index].ListText, SuggestionFont, s, STRING_DRAWING_FLAGS);
                         s.Height = rs.Height;
-                        e.Graphics.FillRectangle(new SolidBrush(SelectionColor), new RectangleF(p, s));
+                        using (var brush = new SolidBrush(SelectionColor))
+                            e.Graphics.FillRectangle(brush, new RectangleF(p, s));
                     }
                     TextRenderer.DrawText(e.Graphics, m_AutoComplete[index].ListText, SuggestionFont, new Rectangle(p, s), SuggestionColor, STRING_DRAWING_FLAGS);
                     top += suggestionSize.Height;
