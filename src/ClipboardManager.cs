@@ -51,6 +51,14 @@ namespace Blur
             form = f;
             CapturedString = "";
 
+            // The user's clipboard is kept, its own formats without conversions, to be put back
+            // once the copied selection is read. Mono answers null for an empty clipboard.
+            IDataObject current = Clipboard.GetDataObject();
+            obj = new DataObject();
+            if (current != null)
+                foreach (string format in current.GetFormats(false))
+                    obj.SetData(format, false, current.GetData(format, false));
+
             // SendWait runs off the UI thread, so the UI thread stays free to receive the
             // clipboard notice the keystroke causes. The flag is set before the keystroke so that
             // change is treated as the capture.
@@ -88,7 +96,7 @@ namespace Blur
             return ret;
         }
 
-        static void SetExpecting(bool val)
+        internal static void SetExpecting(bool val)
         {
             // Makes sure the value doesn't get changed by more than one thread
             // at the same time

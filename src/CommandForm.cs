@@ -108,6 +108,8 @@ namespace Blur
         private void HideLauncher()
         {
             m_CommandLine.Deactivate();
+            // A capture whose copy changed nothing must not take a later copy of the user's.
+            ClipboardManager.SetExpecting(false);
             m_Tab.Hide();
             Hide();
         }

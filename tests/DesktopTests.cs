@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using Blur.Commands;
 using Blur.DataEnricher;
 using Xunit;
@@ -42,12 +43,14 @@ namespace Blur.Tests
                 form.Show();
                 Assert.False(form.Visible);
 
+                Run("sh", "-c \"printf 'earlier text' | xclip -selection clipboard\"");
                 Run("xdotool", "key Escape");
                 Assert.True(WaitFor(() => form.Visible));
                 Assert.True(WaitFor(() => form.ContainsFocus));
 
                 Run("sh", "-c \"printf 'copied text' | xclip -selection clipboard\"");
                 Assert.True(WaitFor(() => ClipboardManager.CapturedString == "copied text"));
+                Assert.Equal("earlier text", Clipboard.GetText());
 
                 Run("xdotool", "key Escape");
                 Assert.True(WaitFor(() => !form.Visible));
