@@ -48,6 +48,11 @@ namespace Blur
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                Settings.OverlayOpacityChanged -= new SettingChangedEvent(Settings_OverlayOpacityChanged);
+                bmp.Dispose();
+            }
             base.Dispose(disposing);
         }
 
