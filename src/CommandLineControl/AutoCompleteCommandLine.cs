@@ -90,9 +90,9 @@ namespace Blur.CommandLineControl
 
         private void OnKeyPress(object sender, KeyPressEventArgs e)
         {
-            // Char 8 is Backspace; it only removes the last character because the editor has no
-            // cursor position.
-            if (e.KeyChar == (Char)8)
+            // Backspace only removes the last character because the editor has no cursor
+            // position.
+            if (e.KeyChar == '\b')
             {
                 if (Text.Length > 0)
                     Text = Text.Substring(0, Text.Length - 1);
@@ -243,9 +243,6 @@ namespace Blur.CommandLineControl
             {
                 try
                 {
-                    Action action = null;
-                    Action action2 = null;
-
                     string output;
                     if (!found)
                     {
@@ -280,30 +277,25 @@ namespace Blur.CommandLineControl
                     if (!(command is Commands.SwitchCommand))
                         switchBack();
 
-                    if (action == null)
-                        action = () =>
-                        {
-                            // Set the display lsit back.
-                            Text = "";
-                            FeedbackText = "";
-                            Invalidate();
+                    Action action = () =>
+                    {
+                        // Set the display list back.
+                        Text = "";
+                        FeedbackText = "";
+                        Invalidate();
 
-                            #region Add To History
-                            // Consecutive duplicates are not added twice; the history index is then reset
-                            // past the end, meaning "not browsing".
-                            if (m_CommandHistory.Count == 0 || commandAlias != m_CommandHistory.Last())
-                                m_CommandHistory.Add(commandAlias);
-                            m_HistoryIndex = m_CommandHistory.Count;
-                            #endregion
-                        };
+                        #region Add To History
+                        // Consecutive duplicates are not added twice; the history index is then reset
+                        // past the end, meaning "not browsing".
+                        if (m_CommandHistory.Count == 0 || commandAlias != m_CommandHistory.Last())
+                            m_CommandHistory.Add(commandAlias);
+                        m_HistoryIndex = m_CommandHistory.Count;
+                        #endregion
+                    };
                     Invoke(action);
 
                     if (command.Execute(args, out output) && output != null)
-                    {
-                        if (action2 == null)
-                            action2 = () => { UserResponse.Show(output); };
-                        Invoke(action2);
-                    }
+                        Invoke(new Action(() => { UserResponse.Show(output); }));
                 }
                 catch (Exception)
                 {
