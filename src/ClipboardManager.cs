@@ -29,7 +29,6 @@ namespace Blur
         static IntPtr _ClipboardViewerNext;
 
         // public interface
-        static ThreadStart ah;
         static string _capturedString = "";
 
         static bool expecting = false;
@@ -161,7 +160,7 @@ namespace Blur
         /// </summary>
         internal static bool WndProc(ref Message m)
         {
-            switch ((WM)(uint)m.Msg)
+            switch ((WM)m.Msg)
             {
                 case WM.DRAWCLIPBOARD:
                     if (GetExpecting())

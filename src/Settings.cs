@@ -233,7 +233,7 @@ namespace Blur
 
             // Defaults are applied before parsing so that any setting missing from the file still
             // has a value.
-            Blur.Settings.Init();
+            Init();
 
             List<String> settings = new List<String>();
             StreamReader sr = new StreamReader(SettingsFile);

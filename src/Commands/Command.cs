@@ -7,10 +7,6 @@ using System;
 
 namespace Blur.Commands
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
-    using System.Text;
     using CommandLineControl;
 
     public abstract class Command : ICommand

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Blur.DataEnricher;
+using Blur.CommandLineControl;
 
 namespace Blur.Commands
 {
@@ -38,11 +39,11 @@ namespace Blur.Commands
             return TaskMonitor.Instance.SwitchToWindow(args);
         }
 
-        public override List<Blur.CommandLineControl.Suggestion> AutoComplete(string commandAlias, string text)
+        public override List<Suggestion> AutoComplete(string commandAlias, string text)
         {
             // Every known window is offered. The typed text is not used to filter the list here.
-            return new List<CommandLineControl.Suggestion>(TaskMonitor.Instance.WindowsByTitle.Values.Select<Window, CommandLineControl.Suggestion>(window =>
-                new Blur.CommandLineControl.Suggestion(this, window.Title, text, commandAlias, window.Title, 1)));
+            return new List<Suggestion>(TaskMonitor.Instance.WindowsByTitle.Values.Select(window =>
+                new Suggestion(this, window.Title, text, commandAlias, window.Title, 1)));
         }
     }
 }

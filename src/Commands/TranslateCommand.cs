@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
+using Blur.CommandLineControl;
 
 namespace Blur.Commands
 {
@@ -87,7 +88,7 @@ namespace Blur.Commands
             return false;
         }
 
-        public override List<Blur.CommandLineControl.Suggestion> AutoComplete(string commandAlias, string text)
+        public override List<Suggestion> AutoComplete(string commandAlias, string text)
         {
             // cases:
             // translate.. sound -> /translate{sound}
@@ -106,12 +107,12 @@ namespace Blur.Commands
 
                 // do suggestions
 
-                return new List<CommandLineControl.Suggestion>(Translator.Instance.Languages.Keys.Select<string, CommandLineControl.Suggestion>(lang =>
-                    new Blur.CommandLineControl.Suggestion(this, lang, destmatch.Groups["lang"].Value, commandAlias + textBeforeLang, textBeforeLang + lang, 1)));
+                return new List<Suggestion>(Translator.Instance.Languages.Keys.Select(lang =>
+                    new Suggestion(this, lang, destmatch.Groups["lang"].Value, commandAlias + textBeforeLang, textBeforeLang + lang, 1)));
             }
 
             // No suggestions until " in", " into" or " to" followed by whitespace is typed.
-            return new List<CommandLineControl.Suggestion>();
+            return new List<Suggestion>();
         }
     }
 }
