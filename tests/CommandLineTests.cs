@@ -16,7 +16,7 @@ namespace Blur.Tests
             using (var line = new CommandLineHost())
             {
                 line.Type("calculate 2+3*4");
-                Assert.Equal("14", line.Enter());
+                Assert.Equal("14", line.PressEnter());
                 Assert.True(line.SwitchedBack);
                 Assert.Equal("", line.Text);
 
@@ -34,7 +34,7 @@ namespace Blur.Tests
             using (var line = new CommandLineHost())
             {
                 line.Type("touch " + marker);
-                line.Enter();
+                line.PressEnter();
                 Assert.True(WaitFor(() => File.Exists(marker)));
                 Assert.True(line.SwitchedBack);
             }
@@ -94,9 +94,9 @@ namespace Blur.Tests
             using (var line = new CommandLineHost())
             {
                 line.Type("calculate 1");
-                line.Enter();
+                line.PressEnter();
                 line.Type("email x");
-                line.Enter(1000);
+                line.PressEnter(1000);
 
                 line.Press(Keys.Up);
                 Assert.Equal("email ", line.Text);

@@ -47,7 +47,7 @@ namespace Blur.Tests
 
                 // Mono's mailto: handler fails on Linux; the command line survives it.
                 line.Type("email bob@example.com");
-                Assert.Null(line.Enter(1000));
+                Assert.Null(line.PressEnter(1000));
                 Assert.Equal(1, email.Frequency);
                 Assert.Equal("", line.Text);
             }

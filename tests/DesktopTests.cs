@@ -75,7 +75,7 @@ namespace Blur.Tests
                 using (var line = new CommandLineHost())
                 {
                     line.Type("test-cl");
-                    line.Enter(500);
+                    line.PressEnter(500);
                 }
                 Assert.True(WaitFor(() => GetForegroundWindow() == window.Handle));
             }
@@ -98,7 +98,7 @@ namespace Blur.Tests
             using (var line = new CommandLineHost())
             {
                 line.Type("xterm");
-                line.Enter(500);
+                line.PressEnter(500);
             }
             Assert.True(WaitFor(() => Process.GetProcessesByName("xterm").Length > 0));
             foreach (var process in Process.GetProcessesByName("xterm"))
@@ -111,9 +111,9 @@ namespace Blur.Tests
             using (var line = new CommandLineHost())
             {
                 line.Type("calculate 1+1");
-                line.Enter();
+                line.PressEnter();
                 line.Type("calculate 1+2");
-                line.Enter();
+                line.PressEnter();
             }
             Directory.CreateDirectory(Folder);
             File.WriteAllText(Folder + "program", "");
@@ -130,7 +130,7 @@ namespace Blur.Tests
             using (var line = new CommandLineHost())
             {
                 line.Type("a");
-                Assert.Equal("0", line.Enter());
+                Assert.Equal("0", line.PressEnter());
             }
         }
     }

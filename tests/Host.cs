@@ -95,7 +95,7 @@ namespace Blur.Tests
         /// <summary>
         /// Presses Enter and waits for the command's response; null when none comes in time.
         /// </summary>
-        public string Enter(int milliseconds = 10000)
+        public string PressEnter(int milliseconds = 10000)
         {
             Shown = null;
             SendExecute(() => SwitchedBack = true);

@@ -35,7 +35,7 @@ namespace Blur.Tests
             using (var line = new CommandLineHost())
             {
                 line.Type("translate the red house into spanish");
-                Assert.Equal("La casa roja", line.Enter());
+                Assert.Equal("La casa roja", line.PressEnter());
             }
         }
 
@@ -46,7 +46,7 @@ namespace Blur.Tests
             using (var line = new CommandLineHost())
             {
                 line.Type("translate");
-                Assert.Equal("The red house", line.Enter());
+                Assert.Equal("The red house", line.PressEnter());
             }
         }
 
@@ -57,7 +57,7 @@ namespace Blur.Tests
             using (var line = new CommandLineHost())
             {
                 line.Type("translate hola into french");
-                Assert.Null(line.Enter(2000));
+                Assert.Null(line.PressEnter(2000));
             }
         }
 
