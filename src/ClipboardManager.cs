@@ -34,7 +34,7 @@ namespace Blur
         static bool expecting = false;
         static object padlock = new object();
 
-        static DataObject obj = null;
+        static DataObject savedClipboard = null;
         static CommandForm form = null;
 
         public static string CapturedString 
@@ -53,10 +53,10 @@ namespace Blur
             // The user's clipboard is kept, its own formats without conversions, to be put back
             // once the copied selection is read. Mono answers null for an empty clipboard.
             IDataObject current = Clipboard.GetDataObject();
-            obj = new DataObject();
+            savedClipboard = new DataObject();
             if (current != null)
                 foreach (string format in current.GetFormats(false))
-                    obj.SetData(format, false, current.GetData(format, false));
+                    savedClipboard.SetData(format, false, current.GetData(format, false));
 
             // SendWait runs off the UI thread, so the UI thread stays free to receive the
             // clipboard notice the keystroke causes. The flag is set before the keystroke so that
@@ -101,16 +101,16 @@ namespace Blur
             // at the same time
             lock (padlock)
             {
-                // Only actual transitions act, so a repeated false does nothing and obj is put
-                // back on the clipboard at most once per capture.
+                // Only actual transitions act, so a repeated false does nothing and savedClipboard
+                // is put back on the clipboard at most once per capture.
                 if (val && !expecting)
                     expecting = true;
                 else if (expecting && !val)
                 {
                     expecting = false;
 
-                    if (obj != null)
-                        Clipboard.SetDataObject(obj, true);
+                    if (savedClipboard != null)
+                        Clipboard.SetDataObject(savedClipboard, true);
                 }
             }
         }
